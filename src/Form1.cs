@@ -430,10 +430,11 @@ namespace OPC_Blitz2008_1
 
         /// <summary>
         /// The timer starts only after both the server and the group exist, so Tick reads through a
-        /// group built for this connection.
+        /// group built for this connection. A connection already open is released first.
         /// </summary>
         private void ConnectOPC_Click(object sender, System.EventArgs e)
         {
+            Disconnect_Click(sender, e);
             try
             {
                 OpcSrv = new OPCDA.NET.OpcServer();
@@ -490,8 +491,15 @@ namespace OPC_Blitz2008_1
             hResult2 = srwGroup.Read(OPCDA.OPCDATASOURCE.OPC_DS_CACHE,
               "TestResource.position2", out OPCItemState srwposition2);
             // Re-parsed on every tick, so editing the box takes effect on the next poll without
-            // reconnecting; it sets the server-side group rate, not Timer1.Interval.
-            srwGroup.OpcGrp.UpdateRate = Conversions.ToInteger(TextBox5.Text);
+            // reconnecting; it sets the server-side group rate, not Timer1.Interval. While the box
+            // holds no whole number, the last rate stays.
+            try
+            {
+                srwGroup.OpcGrp.UpdateRate = Conversions.ToInteger(TextBox5.Text);
+            }
+            catch (Exception)
+            {
+            }
             // Each item's HRESULT is checked on its own, so one failed item shows "Read error"
             // only in its own field.
             if (HRESULTS.Failed(hResult))
@@ -551,9 +559,23 @@ namespace OPC_Blitz2008_1
         {
             int srwStatus;
             long srwJog_Speed;
-            srwJog_Speed = Conversions.ToLong(TextBox3.Text);
-            // The write result lands in srwStatus and is not shown to the operator.
+            // Not connected: there is no group to write to.
+            if (srwGroup == null)
+                return;
+            // A box that holds no whole number, or a write that fails, shows "Write error" in the
+            // box, as a failed read shows "Read error" in its field.
+            try
+            {
+                srwJog_Speed = Conversions.ToLong(TextBox3.Text);
+            }
+            catch (Exception)
+            {
+                TextBox3.Text = "Write error";
+                return;
+            }
             srwStatus = srwGroup.Write("TestResource.Jog_Speed1", (object)srwJog_Speed);
+            if (HRESULTS.Failed(srwStatus))
+                TextBox3.Text = "Write error";
         }
 
         /// <summary>
@@ -563,8 +585,21 @@ namespace OPC_Blitz2008_1
         {
             int srwStatus;
             long srwJog_Speed;
-            srwJog_Speed = Conversions.ToLong(TextBox4.Text);
+            // Not connected: there is no group to write to.
+            if (srwGroup == null)
+                return;
+            try
+            {
+                srwJog_Speed = Conversions.ToLong(TextBox4.Text);
+            }
+            catch (Exception)
+            {
+                TextBox4.Text = "Write error";
+                return;
+            }
             srwStatus = srwGroup.Write("TestResource.Jog_Speed2", (object)srwJog_Speed);
+            if (HRESULTS.Failed(srwStatus))
+                TextBox4.Text = "Write error";
         }
 
     }

@@ -97,6 +97,9 @@ public class Form1Tests
     {
         using (var form = Connected())
         {
+            form.TextBox3.Text = "abc";
+            form.SetSpeed1.PerformClick();
+            Assert.Equal("Write error", form.TextBox3.Text);
             form.TextBox3.Text = "360";
             form.SetSpeed1.PerformClick();
             Pump(500);
@@ -106,6 +109,9 @@ public class Form1Tests
             form.SetSpeed2.PerformClick();
             Pump(500);
             Assert.True(double.Parse(form.TextBox2.Text) > 90);
+            form.Disconnect.PerformClick();
+            form.SetSpeed1.PerformClick();
+            form.SetSpeed2.PerformClick();
         }
     }
 
@@ -116,6 +122,7 @@ public class Form1Tests
         {
             form.TextBox5.Text = "60000";
             Pump(100);
+            form.TextBox5.Text = "";
             form.SetSpeed1.PerformClick();
             Pump(500);
             Assert.Equal(".000", form.TextBox1.Text);
