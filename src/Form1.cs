@@ -492,7 +492,7 @@ namespace OPC_Blitz2008_1
               "TestResource.position2", out OPCItemState srwposition2);
             // Re-parsed on every tick, so editing the box takes effect on the next poll without
             // reconnecting; it sets the server-side group rate, not Timer1.Interval. While the box
-            // holds no whole number, the last rate stays.
+            // holds no number, the last rate stays.
             try
             {
                 srwGroup.OpcGrp.UpdateRate = Conversions.ToInteger(TextBox5.Text);
@@ -562,7 +562,7 @@ namespace OPC_Blitz2008_1
             // Not connected: there is no group to write to.
             if (srwGroup == null)
                 return;
-            // A box that holds no whole number, or a write that fails, shows "Write error" in the
+            // A box that holds no number, or a write that fails, shows "Write error" in the
             // box, as a failed read shows "Read error" in its field.
             try
             {
