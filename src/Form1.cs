@@ -573,7 +573,7 @@ namespace OPC_Blitz2008_1
                 TextBox3.Text = "Write error";
                 return;
             }
-            srwStatus = srwGroup.Write("TestResource.Jog_Speed1", (object)srwJog_Speed);
+            srwStatus = srwGroup.Write("TestResource.Jog_Speed1", srwJog_Speed);
             if (HRESULTS.Failed(srwStatus))
                 TextBox3.Text = "Write error";
         }
@@ -597,7 +597,7 @@ namespace OPC_Blitz2008_1
                 TextBox4.Text = "Write error";
                 return;
             }
-            srwStatus = srwGroup.Write("TestResource.Jog_Speed2", (object)srwJog_Speed);
+            srwStatus = srwGroup.Write("TestResource.Jog_Speed2", srwJog_Speed);
             if (HRESULTS.Failed(srwStatus))
                 TextBox4.Text = "Write error";
         }
