@@ -39,13 +39,7 @@ namespace OPC_Blitz2008_1
             get { return _Label1; }
             set
             {
-                if (_Label1 != null)
-                {
-                }
                 _Label1 = value;
-                if (_Label1 != null)
-                {
-                }
             }
         }
 
@@ -87,13 +81,7 @@ namespace OPC_Blitz2008_1
             get { return _TextBox1; }
             set
             {
-                if (_TextBox1 != null)
-                {
-                }
                 _TextBox1 = value;
-                if (_TextBox1 != null)
-                {
-                }
             }
         }
 
@@ -103,13 +91,7 @@ namespace OPC_Blitz2008_1
             get { return _TextBox2; }
             set
             {
-                if (_TextBox2 != null)
-                {
-                }
                 _TextBox2 = value;
-                if (_TextBox2 != null)
-                {
-                }
             }
         }
 
@@ -119,13 +101,7 @@ namespace OPC_Blitz2008_1
             get { return _TextBox3; }
             set
             {
-                if (_TextBox3 != null)
-                {
-                }
                 _TextBox3 = value;
-                if (_TextBox3 != null)
-                {
-                }
             }
         }
 
@@ -135,13 +111,7 @@ namespace OPC_Blitz2008_1
             get { return _Label2; }
             set
             {
-                if (_Label2 != null)
-                {
-                }
                 _Label2 = value;
-                if (_Label2 != null)
-                {
-                }
             }
         }
 
@@ -151,13 +121,7 @@ namespace OPC_Blitz2008_1
             get { return _Label3; }
             set
             {
-                if (_Label3 != null)
-                {
-                }
                 _Label3 = value;
-                if (_Label3 != null)
-                {
-                }
             }
         }
 
@@ -167,13 +131,7 @@ namespace OPC_Blitz2008_1
             get { return _TextBox4; }
             set
             {
-                if (_TextBox4 != null)
-                {
-                }
                 _TextBox4 = value;
-                if (_TextBox4 != null)
-                {
-                }
             }
         }
 
@@ -214,13 +172,7 @@ namespace OPC_Blitz2008_1
             get { return _TextBox5; }
             set
             {
-                if (_TextBox5 != null)
-                {
-                }
                 _TextBox5 = value;
-                if (_TextBox5 != null)
-                {
-                }
             }
         }
 
@@ -230,13 +182,7 @@ namespace OPC_Blitz2008_1
             get { return _Label4; }
             set
             {
-                if (_Label4 != null)
-                {
-                }
                 _Label4 = value;
-                if (_Label4 != null)
-                {
-                }
             }
         }
         [STAThread()]
